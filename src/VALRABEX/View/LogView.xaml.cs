@@ -1,0 +1,127 @@
+using VALRABEX.Component;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
+
+namespace VALRABEX.View
+{
+    /// <summary>
+    /// LogView.xaml 的交互逻辑
+    /// </summary>
+    public partial class LogView : UserControl
+    {
+        private static LogView This = new LogView();
+
+        private static LogCard logCard = new LogCard();
+        private static readonly List<LogCard> logCardList = new List<LogCard>();
+        public LogView()
+        {
+            InitializeComponent();
+
+            // Static log methods act on whichever LogView was constructed most recently, so only
+            // that instance receives cards.
+            This = this;
+
+        }
+
+        private void ScrollToTop(object sender, RoutedEventArgs e)
+        {
+            ScrollViewer.ScrollToTop();
+        }
+
+        private void ScrollToEnd(object sender, RoutedEventArgs e)
+        {
+            ScrollViewer.ScrollToEnd();
+        }
+        public async void ScrollToEndAsync()
+        {
+            // Waits 100 ms so layout can take in newly added cards before scrolling to the end.
+            await Task.Delay(100);
+            ScrollViewer.ScrollToEnd();
+        }
+
+        public static int AddLog()
+        {
+
+            logCard = new LogCard();
+
+            This.LogContainer.Children.Add(logCard);
+            logCardList.Add(logCard);
+
+            // Keeps at most 30 cards. Each call adds one, so dropping only the oldest is enough.
+            // Every stored index then shifts down by one.
+            if (logCardList.Count > 30)
+            {
+                var card = logCardList.ElementAt(0);
+                This.LogContainer.Children.Remove(card);
+                logCardList.Remove(card);
+            }
+
+            // Index of the card just added. Once the cap is reached this is always 29.
+            return logCardList.Count - 1;
+        }
+
+        public static void ColorLog(string msg, Color color, int index = -1, bool append = false)
+        {
+
+            var votecard = logCard;
+            // -1 means the most recently added card.
+            if (index != -1)
+            {
+                votecard = logCardList[index];
+            }
+            if (append)
+            {
+                votecard.Append(msg, color);
+            }
+            else
+            {
+
+                votecard.NewLine(msg, color);
+            }
+        }
+        public static void InfoLog(string msg, int index = -1, bool append = false)
+        {
+
+            ColorLog(msg, Colors.Black, index, append);
+        }
+
+        public static void SuccLog(string msg, int index = -1, bool append = false)
+        {
+            ColorLog(msg, Colors.LimeGreen, index, append);
+            Complete(true, index);
+        }
+
+        public static void WarnLog(string msg, int index = -1, bool append = false)
+        {
+
+            Color MyColor = (Color)(ColorConverter.ConvertFromString("#ffc111"));
+            ColorLog(msg, MyColor, index, append);
+            // Warnings still mark the card as succeeded.
+            Complete(true, index);
+        }
+
+        public static void ErrorLog(string msg, int index = -1, bool append = false)
+        {
+
+            ColorLog(msg, Colors.Red, index, append);
+            Complete(false, index);
+        }
+
+        public static void Complete(bool status, int index = -1)
+        {
+            var votecard = logCard;
+            if (index != -1)
+            {
+                votecard = logCardList[index];
+            }
+            votecard.Complete(status);
+        }
+
+    }
+}
