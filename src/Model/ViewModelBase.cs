@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
@@ -7,6 +8,7 @@ namespace GM.Model
     {
         public event PropertyChangedEventHandler? PropertyChanged;
 
+        //引发PropertyChanged通知
         /// <summary>
         /// CallerMemberName fills in the calling property's name when none is passed.
         /// </summary>
@@ -16,7 +18,11 @@ namespace GM.Model
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null!)
+        /// <summary>
+        /// Returns false and raises no notification when the value is unchanged, so bindings are not
+        /// refreshed for nothing.
+        /// </summary>
+        protected virtual bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null!)
         {
             // An equal value leaves the field unchanged, raises no event and returns false.
             if (EqualityComparer<T>.Default.Equals(field, value))

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using GM.Model.Resource;
+using static GM.Model.Resource;
 using GM.View;
 
 using Newtonsoft.Json;

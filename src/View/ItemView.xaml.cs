@@ -1,4 +1,3 @@
-using GM.Component.Settings;
 using GM.Model;
 using GM.Modal;
 using System;

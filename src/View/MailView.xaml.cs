@@ -157,7 +157,7 @@ public partial class MailView
         string templatePath = AppDomain.CurrentDomain.BaseDirectory + "/MailTemplate.json";
         if (!File.Exists(templatePath))
         {
-            LogView.ErrorLog("失败", logId, writeAtOnce: true);
+            LogView.ErrorLog("失败", logId, append: true);
             LogView.WarnLog("原因：未找到邮件模板 MailTemplate.json（不影响正常使用）", logId);
             return;
         }
@@ -173,7 +173,7 @@ public partial class MailView
             MailTemplateListView.ItemsSource = mailTemplateList;
             // Selecting the first template fires SelectionChanged, which fills the form.
             MailTemplateListView.SelectedIndex = 0;
-            LogView.SuccLog("成功", logId, writeAtOnce: true);
+            LogView.SuccLog("成功", logId, append: true);
         }
         catch (Exception ex)
         {
@@ -259,7 +259,7 @@ public partial class MailView
             LogView.InfoLog("\n发送信息：", logIndex);
             LogView.InfoLog("发送邮件至uid:" + uid + "...", logIndex);
 
-            string result = await ((Button)sender).Wait(GMCommand.ExecuteSendMail(param, logIndex));
+            string result = await ButtonUtils.Wait((Button)sender, GMCommand.ExecuteSendMail(param, logIndex));
             if (result == "succ")
                 LogView.SuccLog("成功", logIndex, true);
             else
@@ -291,7 +291,7 @@ public partial class MailView
                 param["uid"] = uidList[i];
                 // Sends one at a time, waiting for each result. A failure is logged, and the loop
                 // goes on to the next UID.
-                string result = await ((Button)sender).Wait(GMCommand.ExecuteSendMail(param, logIndex));
+                string result = await ButtonUtils.Wait((Button)sender, GMCommand.ExecuteSendMail(param, logIndex));
                 if (result == "succ")
                     LogView.SuccLog("成功", logIndex, true);
                 else
@@ -322,7 +322,7 @@ public partial class MailView
 
         // The query runs off the UI thread. uidList is cleared first, so a repeated load replaces
         // the list rather than appending to it.
-        string execResult = await ((Button)sender).Wait(
+        string execResult = await ButtonUtils.Wait((Button)sender,
             Task.Run(() =>
                 {
                     try

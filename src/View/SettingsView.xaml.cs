@@ -106,7 +106,7 @@ namespace GM.View
             }
             int logindex = LogView.AddLog();
             LogView.InfoLog("测试MySQL连接...", logindex, false);
-            Resource config = Resource.Config;
+            ConfigInfo config = Resource.Config;
             var builder = new MySqlConnectionStringBuilder
             {
                 Server = db_ip.Text,
@@ -120,7 +120,7 @@ namespace GM.View
             var conn = new MySqlConnection(conStr);
             // Open/Close run on the thread pool so the UI stays responsive. The task returns
             // "succ" on success, otherwise the exception message.
-            string result = await ((Button)sender).Wait(Task.Run(() =>
+            string result = await ButtonUtils.Wait((Button)sender, Task.Run(() =>
             {
                 try
                 {

@@ -1,4 +1,4 @@
-using GM.Model.Resource;
+using static GM.Model.Resource;
 using GM.Utils;
 using Microsoft.Win32;
 using System;

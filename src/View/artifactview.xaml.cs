@@ -44,6 +44,7 @@ namespace GM.View
         {
             if (cmbArtifactCat.SelectedItem is not null)
             {
+                cmbArtifact.ItemsSource = ((ArtifactCat)cmbArtifactCat.SelectedItem).Artifacts;
                 _ = cmbArtifact.SelectedIndex = 0;
                 cmbArtifact.IsDropDownOpen = true;
             };
@@ -56,6 +57,7 @@ namespace GM.View
         {
             if (cmbSubAttr.SelectedItem is not null)
             {
+                cmbSubAttrValue.ItemsSource = ((ArtifactSubAttr)cmbSubAttr.SelectedItem).Attrs;
                 _ = cmbSubAttrValue.SelectedIndex = 0;
                 cmbSubAttrValue.IsDropDownOpen = true;
             };
@@ -72,7 +74,7 @@ namespace GM.View
             Attr? attrItem = cmbSubAttrValue.SelectedItem as Attr;
             if (attrItem is null)
             {
-                _ = MessageDialog.Error("请先选择一个副词条和属性");
+                MessageDialog.Error("请先选择一个副词条和属性");
                 return;
             }
 
@@ -83,7 +85,7 @@ namespace GM.View
             // the expansion loop then runs zero times.
             if (numStr != string.Empty && !int.TryParse(numStr, out num))
             {
-                _ = MessageDialog.Error("词条数量有误！\n数量:" + numStr);
+                MessageDialog.Error("词条数量有误！\n数量:" + numStr);
                 return;
             }
 
@@ -119,7 +121,7 @@ namespace GM.View
         private void ClearList(object sender, System.Windows.RoutedEventArgs e)
         {
             // The list is emptied only inside the confirm callback.
-            _ = MessageDialog.Confirm("确定要清空列表吗?", () =>
+            MessageDialog.Confirm("确定要清空列表吗?", () =>
               {
                   AttrList.Clear();
                   listAttr.Items.Refresh();
@@ -162,14 +164,14 @@ namespace GM.View
             ArtifactItem? item = cmbArtifact.SelectedItem as ArtifactItem;
             if (item is null)
             {
-                _ = MessageDialog.Error("请先选择一个圣遗物");
+                MessageDialog.Error("请先选择一个圣遗物");
                 return;
             }
 
             ArtifactMainAttr? mainAttr = (ArtifactMainAttr)cmbMainAttr.SelectedItem;
             if (mainAttr is null)
             {
-                _ = MessageDialog.Error("请选择一项主词条");
+                MessageDialog.Error("请选择一项主词条");
                 return;
             }
 
@@ -178,7 +180,7 @@ namespace GM.View
             string levelStr = txtLevel.Text;
             if (levelStr != string.Empty && !int.TryParse(levelStr, out level))
             {
-                _ = MessageDialog.Error("圣遗物等级有误！\n等级:" + levelStr);
+                MessageDialog.Error("圣遗物等级有误！\n等级:" + levelStr);
                 return;
             }
 

@@ -1,4 +1,4 @@
-using VALRABEX.Component;
+using GM.Component;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-namespace VALRABEX.View
+namespace GM.View
 {
     /// <summary>
     /// LogView.xaml 的交互逻辑
