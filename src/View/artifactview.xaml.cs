@@ -37,8 +37,8 @@ namespace GM.View
         }
 
         /// <summary>
-        /// Picking a category preselects the first piece and opens its dropdown so the operator
-        /// chooses a piece next.
+        /// Picking a category lists its pieces, preselects the first and opens the dropdown so the
+        /// operator chooses a piece next.
         /// </summary>
         private void CmbArtifactCat_SelectionChanged(object sender, EventArgs e)
         {
@@ -51,7 +51,7 @@ namespace GM.View
         }
 
         /// <summary>
-        /// Picking a sub stat preselects its first value and opens that dropdown.
+        /// Picking a sub stat lists its values, preselects the first and opens that dropdown.
         /// </summary>
         private void CmbSubAttr_SelectionChanged(object sender, EventArgs e)
         {
