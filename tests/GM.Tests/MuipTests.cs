@@ -36,8 +36,15 @@ public class MuipTests
         return (context.Request.RawUrl!.Split('?', 2)[1], await sending.WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
-    private static string Sha256Hex(string text) =>
-        Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+    /// <summary>
+    /// The sign is the lower-case SHA-256 hex of the query text before it, followed by the key.
+    /// </summary>
+    private static void AssertSigned(string query)
+    {
+        int signAt = query.IndexOf("&sign=", StringComparison.Ordinal);
+        string expected = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(query[..signAt] + SignKey)));
+        Assert.Equal(expected.ToLowerInvariant(), query[(signAt + "&sign=".Length)..]);
+    }
 
     [Fact]
     public async Task Get_SendsASignedCommandAndReturnsTheBody()
@@ -53,8 +60,7 @@ public class MuipTests
         Assert.Equal("1116", fields["cmd"]);
         Assert.Equal("dev_test", fields["region"]);
         Assert.False(string.IsNullOrEmpty(fields["ticket"]));
-        int signAt = query.IndexOf("&sign=", StringComparison.Ordinal);
-        Assert.Equal(Sha256Hex(query[..signAt] + SignKey), query[(signAt + "&sign=".Length)..]);
+        AssertSigned(query);
     }
 
     [Fact]
@@ -65,7 +71,6 @@ public class MuipTests
         var fields = System.Web.HttpUtility.ParseQueryString(query);
         Assert.Equal(new[] { "cmd", "region", "ticket", "sign" }, fields.AllKeys);
         Assert.Equal("1101", fields["cmd"]);
-        int signAt = query.IndexOf("&sign=", StringComparison.Ordinal);
-        Assert.Equal(Sha256Hex(query[..signAt] + SignKey), fields["sign"]);
+        AssertSigned(query);
     }
 }
