@@ -41,9 +41,9 @@ while (true)
 
     if (!string.IsNullOrEmpty(query["uid"])) uids.Add(query["uid"]!);
     object answer = new { retcode = -1, msg = "RET_FAIL" };
-    var cmd = query["cmd"]!;
     if (new[] { "cmd", "region", "ticket", "sign" }.All(key => !string.IsNullOrEmpty(query[key])))
     {
+        var cmd = query["cmd"]!;
         if (cmd == "1101")
         {
             answer = new { retcode = 0, msg = "succ", data = new { online_player_num_except_sub_account = uids.Count } };
