@@ -9,7 +9,7 @@ internal class ButtonUtils
 {
 	/// <summary>
 	/// Shows the indeterminate progress indicator and, unless ignoreEnabled is set, disables the
-	/// button until callback completes, then returns its result.
+	/// button until callback completes, then returns its result; both are restored even when it faults.
 	/// </summary>
 	public static async Task<string> Wait<T>(T button, Task<string> callback,
 		bool ignoreEnabled = false) where T : ButtonBase
@@ -21,15 +21,18 @@ internal class ButtonUtils
 		if (!ignoreEnabled)
 			button.IsEnabled = false;
 
-		var result = await callback;
-
-		// 进度条关闭
-		ButtonProgressAssist.SetIsIndeterminate(button, false);
-		ButtonProgressAssist.SetIsIndicatorVisible(button, false);
-		// 取消对应按钮禁用
-		if (!ignoreEnabled)
-			button.IsEnabled = true;
-
-		return result;
+		try
+		{
+			return await callback;
+		}
+		finally
+		{
+			// 进度条关闭
+			ButtonProgressAssist.SetIsIndeterminate(button, false);
+			ButtonProgressAssist.SetIsIndicatorVisible(button, false);
+			// 取消对应按钮禁用
+			if (!ignoreEnabled)
+				button.IsEnabled = true;
+		}
 	}
 }

@@ -98,7 +98,7 @@ namespace GM.View
             int logIndex = LogView.AddLog();
 
             LogView.InfoLog("执行: " + txtCmd.Text + " ...", logIndex);
-            string res = await Wait((Button)sender, ExecuteAsync(txtCmd.Text));
+            string res = await Wait((Button)sender, ExecuteAsync(txtCmd.Text), true);
             // Failure is recognised by the "原因" marker that ExecuteAsync adds when the connection
             // fails. Command output that contains the same text also lands in this branch.
             if (res.Contains("原因"))
@@ -285,7 +285,7 @@ namespace GM.View
             int logIndex = LogView.AddLog();
             LogView.InfoLog("查找游戏服务路径...", logIndex);
 
-            string res = await Wait((Button)sender, GetGamePathAsync());
+            string res = await Wait((Button)sender, GetGamePathAsync(), true);
             if (res == "succ")
             {
                 LogView.SuccLog("成功", logIndex, true);
@@ -335,6 +335,7 @@ namespace GM.View
                 if (index >= 0)
                 {
                     GamePath = serverPath[..index];
+                    DisConnect();
                     return "succ";
                 }
             }
@@ -393,7 +394,7 @@ namespace GM.View
             int logIndex = LogView.AddLog();
 
             LogView.InfoLog("启动 " + serverName + " ...", logIndex);
-            string res = await Wait((Button)sender, StartServerAsync(serverName, logIndex));
+            string res = await Wait((Button)sender, StartServerAsync(serverName, logIndex), true);
             // Check "无需启动" first: that reply also carries the old status line, which contains
             // "正在运行", so the second branch would otherwise take it.
             if (res.Contains("无需启动"))
@@ -429,14 +430,16 @@ namespace GM.View
                 int logIndex = LogView.AddLog();
                 LogView.InfoLog("启动基础服务 ...", logIndex);
                 Snack.Info("正在启动...", 20);
-                string res = await Wait((Button)sender, StartAllAsync(logIndex));
+                string res = await Wait((Button)sender, StartAllAsync(logIndex), true);
+                // On success the status check that StartAllAsync began is still running, and it
+                // re-enables the buttons when it ends.
                 if (res != "succ")
                 {
                     LogView.ErrorLog("失败", logIndex, true);
                     LogView.ErrorLog("原因：" + res, logIndex);
                     Snack.Error("启动失败", 2);
+                    ButtonEnabled = true;
                 }
-                ButtonEnabled = true;
             });
         }
 
@@ -485,6 +488,7 @@ namespace GM.View
             string statusMsg = await StartSingleServerAsync(serverName);
             if (statusMsg != string.Empty)
             {
+                DisConnect();
                 return statusMsg;
             }
 
@@ -566,7 +570,7 @@ namespace GM.View
 
                 DisConnect();
                 return checkRes;
-            }));
+            }), true);
             // Anything other than the two status texts is a connection or command error message.
             if (res.Contains("正在运行"))
             {
@@ -637,7 +641,7 @@ namespace GM.View
 
                 DisConnect();
                 return "succ";
-            }));
+            }), true);
             if (res == "succ")
             {
                 Snack.Success("查询完毕,请前往\"日志页面\"查看", 2);
@@ -705,7 +709,7 @@ namespace GM.View
                 LogView.InfoLog("关闭所有服务 ...");
 
                 Snack.Info("正在关闭...", 15);
-                string res = await Wait((Button)sender, StopAllAsync(logIndex));
+                string res = await Wait((Button)sender, StopAllAsync(logIndex), true);
                 if (res == "succ")
                 {
                     LogView.SuccLog("执行完毕");
@@ -758,7 +762,7 @@ namespace GM.View
             int logIndex = LogView.AddLog();
 
             LogView.InfoLog("关闭 " + serverName + " ...", logIndex);
-            string res = await Wait((Button)sender, StopServerAsync(serverName, logIndex));
+            string res = await Wait((Button)sender, StopServerAsync(serverName, logIndex), true);
             if (res != "succ")
             {
                 LogView.ErrorLog("失败", logIndex, true);
@@ -860,7 +864,7 @@ namespace GM.View
                 int logIndex = LogView.AddLog();
 
                 LogView.InfoLog("计算日志总大小...", logIndex);
-                string res = await Wait((Button)sender, ClearLogsAsync(logIndex));
+                string res = await Wait((Button)sender, ClearLogsAsync(logIndex), true);
                 if (res != "succ")
                 {
                     LogView.ErrorLog("失败", logIndex, true);
