@@ -24,12 +24,12 @@ internal class ConfigUtils
 		var filePath = AppDomain.CurrentDomain.BaseDirectory + "/" + "config.json";
 		try
 		{
-			var reader = new JsonTextReader(File.OpenText(filePath));
+			using var reader = new JsonTextReader(File.OpenText(filePath));
 			// The cast throws when the root is not a JSON object; the catch below reports it like
 			// any other failure.
 			var jsonData = (JObject)JToken.ReadFrom(reader);
 			// The read handle is closed before WriteAllText, because an open read handle on the
-			// same file would make the write fail.
+			// same file would make the write fail; using closes it when the read throws.
 			reader.Close();
 			foreach (var i in configData) jsonData[i.Key] = i.Value;
 
@@ -55,7 +55,7 @@ internal class ConfigUtils
 		var filePath = AppDomain.CurrentDomain.BaseDirectory + "/" + "config.json";
 		try
 		{
-			var reader = new JsonTextReader(File.OpenText(filePath));
+			using var reader = new JsonTextReader(File.OpenText(filePath));
 			var jsonData = (JObject)JToken.ReadFrom(reader);
 			reader.Close();
 			jsonData[key] = value;
@@ -82,6 +82,8 @@ internal class ConfigUtils
 			var logIndex = LogView.AddLog();
 			LogView.ErrorLog("未找到配置文件config.json", logIndex);
 			GenerateConfigFile(logIndex);
+			// The failure to create it is already logged; there is nothing to read.
+			if (!File.Exists(filePath)) return;
 		}
 
 		var reader = new JsonTextReader(File.OpenText(filePath));
@@ -113,7 +115,7 @@ internal class ConfigUtils
 			// Runs only after every setting is assigned and the JSON parsed without error.
 			callback.Invoke();
 		}
-		catch (JsonReaderException)
+		catch (Exception e) when (e is JsonReaderException or InvalidCastException)
 		{
 			var logIndex = LogView.AddLog();
 			LogView.ErrorLog("配置文件解析错误，请检查文件的数据格式是否正确，或删除原配置文件", logIndex);
