@@ -74,7 +74,7 @@ public partial class MailView
 
     /// <summary>
     /// One entry of MailTemplate.json. ExpireTime is kept as the raw text typed, and ItemList uses
-    /// the same "id:num[:level][:break]" string that is sent with the mail.
+    /// the same "id:num[:level:break]" string that is sent with the mail.
     /// </summary>
     public class MailTemplateUnit
     {
@@ -164,7 +164,7 @@ public partial class MailView
 
         try
         {
-            JsonTextReader jsonFile = new(File.OpenText(templatePath));
+            using JsonTextReader jsonFile = new(File.OpenText(templatePath));
             JArray templateArray = (JArray)JToken.ReadFrom(jsonFile);
             jsonFile.Close();
             // ToObject creates a new list, so ItemsSource has to be set again below.
@@ -205,7 +205,7 @@ public partial class MailView
         }
 
         long expireTime;
-        DateTime dateTime = DateTime.Now;
+        DateTime dateTime = DateTime.UtcNow;
         dateTime = dateTime.AddDays(days);
         // The absolute expiry is sent as whole seconds since 1970-01-01. For example, "14" gives
         // now + 14 × 86400 seconds.
@@ -221,10 +221,10 @@ public partial class MailView
                 {
                     attachmentString += ",";
                 }
-                // A zero level or break is left out. For example, Id 1001 × 5 gives "1001:5", and
-                // Id 2001 × 1 at level 90 with break 5 gives "2001:1:90:5". Entries are joined
-                // with commas.
-                attachmentString += $"{attachment.Id}:{attachment.Num}{(attachment.WeaponLevel == 0 ? "" : ":" + attachment.WeaponLevel.ToString())}{(attachment.WeaponBreak == 0 ? "" : ":" + attachment.WeaponBreak.ToString())}";
+                // Level and break are left out only when both are zero. For example, Id 1001 × 5
+                // gives "1001:5", and Id 2001 × 1 at level 90 with break 0 gives "2001:1:90:0".
+                // Entries are joined with commas.
+                attachmentString += $"{attachment.Id}:{attachment.Num}{(attachment.WeaponLevel == 0 && attachment.WeaponBreak == 0 ? "" : $":{attachment.WeaponLevel}:{attachment.WeaponBreak}")}";
             }
         });
 
@@ -315,13 +315,14 @@ public partial class MailView
             Resource.Config.MYSQL_USER,
             Resource.Config.MYSQL_PASSWORD);
 
-        MySqlClient.MySqlConnection conn = new(connectStr);
+        using MySqlClient.MySqlConnection conn = new(connectStr);
 
         string cmdText = "select uid from t_player_uid";
         MySqlClient.MySqlCommand cmd = new(cmdText, conn);
 
-        // The query runs off the UI thread. uidList is cleared first, so a repeated load replaces
-        // the list rather than appending to it.
+        // The query runs off the UI thread into its own list; uidList is replaced on the UI thread
+        // only after a load succeeds, so a send that is running never sees it half filled.
+        List<string> loadedUids = new();
         string execResult = await ButtonUtils.Wait((Button)sender,
             Task.Run(() =>
                 {
@@ -330,10 +331,9 @@ public partial class MailView
                         conn.Open();
                         MySqlClient.MySqlDataReader dataReader = cmd.ExecuteReader();
 
-                        uidList.Clear();
                         while (dataReader.Read())
                         {
-                            uidList.Add(dataReader.GetInt32("uid").ToString());
+                            loadedUids.Add(dataReader.GetInt32("uid").ToString());
                         }
 
                         conn.Close();
@@ -348,6 +348,8 @@ public partial class MailView
 
         if (execResult == "succ")
         {
+            uidList.Clear();
+            uidList.AddRange(loadedUids);
             // The "all" target stays disabled until a UID list has loaded. A failure falls back to
             // the single-UID target.
             TargetAll.IsEnabled = true;
@@ -442,7 +444,7 @@ public partial class MailView
                     {
                         attachmentString += ",";
                     }
-                    attachmentString += $"{attachment.Id}:{attachment.Num}{(attachment.WeaponLevel == 0 ? "" : ":" + attachment.WeaponLevel.ToString())}{(attachment.WeaponBreak == 0 ? "" : ":" + attachment.WeaponBreak.ToString())}";
+                    attachmentString += $"{attachment.Id}:{attachment.Num}{(attachment.WeaponLevel == 0 && attachment.WeaponBreak == 0 ? "" : $":{attachment.WeaponLevel}:{attachment.WeaponBreak}")}";
                 }
             });
             mailTemplate.ItemList = attachmentString;
@@ -545,13 +547,11 @@ public partial class MailView
                             id = int.Parse(attachmentSplited[0]);
                             num = int.Parse(attachmentSplited[1]);
                         }
-                        // Level and break are read only when all four fields are present. A
-                        // three-field entry loads with both at 0.
-                        if (attachmentSplited.Length > 3)
-                        {
+                        // A three-field entry carries the level alone.
+                        if (attachmentSplited.Length > 2)
                             weaponLevel = int.Parse(attachmentSplited[2]);
+                        if (attachmentSplited.Length > 3)
                             weaponBreak = int.Parse(attachmentSplited[3]);
-                        }
 
                         attachmentList.Add(new DataGridItem { Id = id, Num = num, WeaponLevel = weaponLevel, WeaponBreak = weaponBreak });
                     }
