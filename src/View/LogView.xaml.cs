@@ -19,6 +19,9 @@ namespace GM.View
 
         private static LogCard logCard = new LogCard();
         private static readonly List<LogCard> logCardList = new List<LogCard>();
+        // How many of the oldest cards were dropped; an index minus this is the card's place in
+        // logCardList, so an index handed out earlier keeps naming the same card.
+        private static int removedCount;
         public LogView()
         {
             InitializeComponent();
@@ -54,26 +57,27 @@ namespace GM.View
             logCardList.Add(logCard);
 
             // Keeps at most 30 cards. Each call adds one, so dropping only the oldest is enough.
-            // Every stored index then shifts down by one.
             if (logCardList.Count > 30)
             {
                 var card = logCardList.ElementAt(0);
                 This.LogContainer.Children.Remove(card);
                 logCardList.Remove(card);
+                removedCount++;
             }
 
-            // Index of the card just added. Once the cap is reached this is always 29.
-            return logCardList.Count - 1;
+            // Index of the card just added.
+            return removedCount + logCardList.Count - 1;
         }
 
         public static void ColorLog(string msg, Color color, int index = -1, bool append = false)
         {
 
             var votecard = logCard;
-            // -1 means the most recently added card.
+            // -1 means the most recently added card; a card already dropped takes no more lines.
             if (index != -1)
             {
-                votecard = logCardList[index];
+                if (index < removedCount) return;
+                votecard = logCardList[index - removedCount];
             }
             if (append)
             {
@@ -118,7 +122,8 @@ namespace GM.View
             var votecard = logCard;
             if (index != -1)
             {
-                votecard = logCardList[index];
+                if (index < removedCount) return;
+                votecard = logCardList[index - removedCount];
             }
             votecard.Complete(status);
         }
