@@ -278,7 +278,7 @@ namespace GM
             queryParam["sign"] = SHA($"{queryParam}MUIP_SIGN_KEY_PLACEHOLDER");
             hostUri.Query = queryParam.ToString();
 
-            HttpClient httpClient = new HttpClient();//发起请求
+            using HttpClient httpClient = new HttpClient();//发起请求
             string url = hostUri.ToString();
             // These rewrites run after signing. They change only the sent URL, not the signed
             // text.
@@ -292,7 +292,7 @@ namespace GM
             url = url.Replace("%5d", "%5D");
             // GetAsync does not throw on error status codes. The body is returned as-is and the
             // caller reads retcode from it.
-            HttpResponseMessage requestMessage = await httpClient.GetAsync(url); //获取请求到的信息 是HTTP的响应报文
+            using HttpResponseMessage requestMessage = await httpClient.GetAsync(url); //获取请求到的信息 是HTTP的响应报文
             string responseString = await requestMessage.Content.ReadAsStringAsync(); //将响应报文的内容读取出来 放到字符串中
             return responseString;
         }

@@ -190,7 +190,7 @@ public class Resource
             // skipped.
             if (line.Trim().StartsWith("//") && withComment)
             {
-                var txt = line[2..].Trim();
+                var txt = line.Trim()[2..].Trim();
                 {
                     item.Id = -1;
                     item.Name = txt;

@@ -23,7 +23,7 @@ internal class Update
 		var logIndex = LogView.AddLog();
 		LogView.InfoLog("检查更新...", logIndex);
 		var url = "https://api.github.com/repos/obtera/hk4e-GM/releases/latest";
-		var httpClient = new System.Net.Http.HttpClient();
+		using var httpClient = new System.Net.Http.HttpClient();
 		httpClient.DefaultRequestHeaders.Add("User-Agent", "hk4e-GM");
 		try
 		{

@@ -74,7 +74,7 @@ namespace GM.View
             {
                 try
                 {
-                    JsonTextReader reader = new JsonTextReader(File.OpenText(path));
+                    using JsonTextReader reader = new JsonTextReader(File.OpenText(path));
                     // A file whose root is not an array fails this cast and ends in the catch
                     // below.
                     JArray data = (JArray)JToken.ReadFrom(reader);
