@@ -9,7 +9,8 @@ internal class ButtonUtils
 {
 	/// <summary>
 	/// Shows the indeterminate progress indicator and, unless ignoreEnabled is set, disables the
-	/// button until callback completes, then returns its result; both are restored even when it faults.
+	/// button until callback completes, then returns its result. Both are restored even when
+	/// callback faults.
 	/// </summary>
 	public static async Task<string> Wait<T>(T button, Task<string> callback,
 		bool ignoreEnabled = false) where T : ButtonBase
