@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace GM.View;
 
 /// <summary>
-/// avatarView.xaml 的交互逻辑
+/// AvatarView.xaml 的交互逻辑
 /// </summary>
 public partial class AvatarView : UserControl
 {

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 namespace GM.View
 {
     /// <summary>
-    /// artifactView.xaml 的交互逻辑
+    /// ArtifactView.xaml 的交互逻辑
     /// </summary>
     public partial class ArtifactView : UserControl
     {
