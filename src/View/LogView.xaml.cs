@@ -15,7 +15,7 @@ namespace GM.View
     /// </summary>
     public partial class LogView : UserControl
     {
-        private static LogView This = new LogView();
+        private static LogView instance = new LogView();
 
         private static LogCard logCard = new LogCard();
         private static readonly List<LogCard> logCardList = new List<LogCard>();
@@ -28,7 +28,7 @@ namespace GM.View
 
             // Static log methods act on whichever LogView was constructed most recently, so only
             // that instance receives cards.
-            This = this;
+            instance = this;
 
         }
 
@@ -53,14 +53,14 @@ namespace GM.View
 
             logCard = new LogCard();
 
-            This.LogContainer.Children.Add(logCard);
+            instance.LogContainer.Children.Add(logCard);
             logCardList.Add(logCard);
 
             // Keeps at most 30 cards. Each call adds one, so dropping only the oldest is enough.
             if (logCardList.Count > 30)
             {
                 var card = logCardList.ElementAt(0);
-                This.LogContainer.Children.Remove(card);
+                instance.LogContainer.Children.Remove(card);
                 logCardList.Remove(card);
                 removedCount++;
             }
@@ -72,21 +72,21 @@ namespace GM.View
         public static void ColorLog(string msg, Color color, int index = -1, bool append = false)
         {
 
-            var votecard = logCard;
+            var card = logCard;
             // -1 means the most recently added card; a card already dropped takes no more lines.
             if (index != -1)
             {
                 if (index < removedCount) return;
-                votecard = logCardList[index - removedCount];
+                card = logCardList[index - removedCount];
             }
             if (append)
             {
-                votecard.Append(msg, color);
+                card.Append(msg, color);
             }
             else
             {
 
-                votecard.NewLine(msg, color);
+                card.NewLine(msg, color);
             }
         }
         public static void InfoLog(string msg, int index = -1, bool append = false)
@@ -104,8 +104,8 @@ namespace GM.View
         public static void WarnLog(string msg, int index = -1, bool append = false)
         {
 
-            Color MyColor = (Color)(ColorConverter.ConvertFromString("#ffc111"));
-            ColorLog(msg, MyColor, index, append);
+            Color color = (Color)ColorConverter.ConvertFromString("#ffc111");
+            ColorLog(msg, color, index, append);
             // Warnings still mark the card as succeeded.
             Complete(true, index);
         }
@@ -119,13 +119,13 @@ namespace GM.View
 
         public static void Complete(bool status, int index = -1)
         {
-            var votecard = logCard;
+            var card = logCard;
             if (index != -1)
             {
                 if (index < removedCount) return;
-                votecard = logCardList[index - removedCount];
+                card = logCardList[index - removedCount];
             }
-            votecard.Complete(status);
+            card.Complete(status);
         }
 
     }
