@@ -43,12 +43,12 @@ public partial class SearchComboBox : INotifyPropertyChanged
 
     public bool ShowClearButton
     {
-        get => isPackIconVisible;
+        get => showClearButton;
         set
         {
-            if (isPackIconVisible != value)
+            if (showClearButton != value)
             {
-                isPackIconVisible = value;
+                showClearButton = value;
                 OnPropertyChanged("ShowClearButton");
             }
         }
@@ -66,9 +66,9 @@ public partial class SearchComboBox : INotifyPropertyChanged
 
     private List<Item> itemList = new List<Item>();
     private List<Item> filterList = new List<Item>();
-    private string last;
+    private string lastText;
     private TextBox textBox = new TextBox();
-    private bool isPackIconVisible;
+    private bool showClearButton;
 
     public SearchComboBox()
     {
@@ -117,13 +117,13 @@ public partial class SearchComboBox : INotifyPropertyChanged
             HintAssist.SetHintOpacity(comboBox, 0.3);
             comboBox.ItemsSource = itemList;
             comboBox.SelectedIndex = -1;
-            last = string.Empty;
+            lastText = string.Empty;
         }
-        else if (!string.IsNullOrEmpty(txt) && txt != last)
+        else if (!string.IsNullOrEmpty(txt) && txt != lastText)
         {
             textBox = (TextBox)comboBox.Template.FindName("PART_EditableTextBox", comboBox);
             // Saves the caret so it can be put back if resetting the text leaves it selected.
-            var num = textBox.CaretIndex;
+            var caretIndex = textBox.CaretIndex;
             // Case-sensitive substring match against Merge on the trimmed input; no match leaves
             // an empty drop-down.
             filterList = itemList.Where(s => s.Merge.Contains(txt.Trim())).ToList();
@@ -131,9 +131,9 @@ public partial class SearchComboBox : INotifyPropertyChanged
             comboBox.SelectedIndex = -1;
             // Written back because resetting the source and selection can clear the edit box.
             comboBox.Text = txt;
-            last = txt;
+            lastText = txt;
             comboBox.IsDropDownOpen = true;
-            if (textBox.SelectionLength > 0) textBox.CaretIndex = num;
+            if (textBox.SelectionLength > 0) textBox.CaretIndex = caretIndex;
         }
     }
 
@@ -143,8 +143,8 @@ public partial class SearchComboBox : INotifyPropertyChanged
         RaiseEvent(new RoutedEventArgs(SelectionChangedEvent));
         if (comboBox.SelectedIndex != -1)
         {
-            // Matches last to the shown text so the next key-up does not refilter.
-            last = ((Item)comboBox.SelectedItem).Merge;
+            // Matches lastText to the shown text so the next key-up does not refilter.
+            lastText = ((Item)comboBox.SelectedItem).Merge;
             ShowClearButton = true;
         }
     }
