@@ -62,7 +62,7 @@ namespace GM.View
             }
 
             // A weapon is always dropped one at a time.
-            string command = $"trifle {id} {1}";
+            string command = $"trifle {id} 1";
             GMCommand.Execute((System.Windows.Controls.Button)sender, command);
         }
 
@@ -88,23 +88,23 @@ namespace GM.View
             {
                 return;
             }
-            int nub = 0;
-            string nums = ItemNum.Text;
-            // An empty box is accepted and leaves nub at 0. Text that is not an integer stops with
+            int num = 0;
+            string numStr = ItemNum.Text;
+            // An empty box is accepted and leaves num at 0. Text that is not an integer stops with
             // an error.
-            if (nums != string.Empty && !int.TryParse(nums, out nub))
+            if (numStr != string.Empty && !int.TryParse(numStr, out num))
             {
-                MessageDialog.Error("物品数量有误！\n数量:" + nums);
+                MessageDialog.Error("物品数量有误！\n数量:" + numStr);
                 return;
             }
             // One add command is capped at 5000 items.
-            if(nub > 5000)
+            if(num > 5000)
             {
                 MessageDialog.Error("为避免炸档,请不要一次性添加超过5000个物品");
                 return;
             }
             // A count of 0, from an empty box or a typed "0", is sent as 1.
-            string command = $"item add {id} {(nub == 0 ? 1 : nub)}";
+            string command = $"item add {id} {(num == 0 ? 1 : num)}";
             GMCommand.Execute((System.Windows.Controls.Button)sender, command);
         }
 
@@ -115,20 +115,20 @@ namespace GM.View
             {
                 return;
             }
-            int nub = 0;
-            string nums = ItemNum.Text;
-            if (nums != string.Empty && !int.TryParse(nums, out nub))
+            int num = 0;
+            string numStr = ItemNum.Text;
+            if (numStr != string.Empty && !int.TryParse(numStr, out num))
             {
-                MessageDialog.Error("物品数量有误！\n数量:" + nums);
+                MessageDialog.Error("物品数量有误！\n数量:" + numStr);
                 return;
             }
             // One drop command is capped at 20 items.
-            if (nub > 20)
+            if (num > 20)
             {
                 MessageDialog.Error("掉落数量不能超过20");
                 return;
             }
-            string command = $"trifle {id} {(nub == 0 ? 1 : nub)}";
+            string command = $"trifle {id} {(num == 0 ? 1 : num)}";
             GMCommand.Execute((System.Windows.Controls.Button)sender, command);
         }
 
@@ -151,15 +151,15 @@ namespace GM.View
             {
                 return;
             }
-            int nub = 0;
-            string nums = ItemNum.Text;
-            if (nums != string.Empty && !int.TryParse(nums, out nub))
+            int num = 0;
+            string numStr = ItemNum.Text;
+            if (numStr != string.Empty && !int.TryParse(numStr, out num))
             {
-                MessageDialog.Error("物品数量有误！\n数量:" + nums);
+                MessageDialog.Error("物品数量有误！\n数量:" + numStr);
                 return;
             }
             // Subtracting has no upper cap, unlike adding and dropping.
-            string command = $"item sub {id} {(nub == 0 ? 1 : nub)}";
+            string command = $"item sub {id} {(num == 0 ? 1 : num)}";
             GMCommand.Execute((System.Windows.Controls.Button)sender, command);
         }
 
@@ -194,9 +194,9 @@ namespace GM.View
 
         private void AddCoin(object sender, System.Windows.RoutedEventArgs e)
         {
-            string CoinType = (((System.Windows.Controls.ListBoxItem)lstCoinType.SelectedItem).Content).ToString();
+            string coinName = ((System.Windows.Controls.ListBoxItem)lstCoinType.SelectedItem).Content.ToString();
             string type;
-            // The command keyword comes from the selected index, not the displayed text. CoinType
+            // The command keyword comes from the selected index, not the displayed text. coinName
             // is used only in messages, and any other index falls back to scoin.
             switch (lstCoinType.SelectedIndex)
             {
@@ -216,25 +216,25 @@ namespace GM.View
                     type = "scoin";
                     break;
             }
-            string nums = txtCoinNum.Text;
+            string numStr = txtCoinNum.Text;
             // Unlike the item box, an empty coin amount is an error rather than a default of 1.
-            if (nums == string.Empty || nums == null)
+            if (numStr == string.Empty || numStr == null)
             {
-                MessageDialog.Error("请输入要添加的" + CoinType + "数量");
+                MessageDialog.Error("请输入要添加的" + coinName + "数量");
                 return;
             }
-            int nub;
-            if (!int.TryParse(nums, out nub))
+            int num;
+            if (!int.TryParse(numStr, out num))
             {
-                MessageDialog.Error(CoinType + "数量有误！\n数量:" + nums);
+                MessageDialog.Error(coinName + "数量有误！\n数量:" + numStr);
                 return;
             }
-            if (nub > Int32.MaxValue)
+            if (num > Int32.MaxValue)
             {
                 MessageDialog.Error($"数量超过了int范围！\n最大值为{Int32.MaxValue}");
                 return;
             }
-            string command = $"{type} {nub}";
+            string command = $"{type} {num}";
             GMCommand.Execute((System.Windows.Controls.Button)sender, command);
         }
 
@@ -281,8 +281,8 @@ namespace GM.View
         {
             if (cmbItemCat.SelectedIndex != -1)
             {
-                ItemCategory i = (ItemCategory)cmbItemCat.SelectedItem;
-                cmbItem.SetSource(i.ItemList);
+                ItemCategory category = (ItemCategory)cmbItemCat.SelectedItem;
+                cmbItem.SetSource(category.ItemList);
                 // Clears the selection so an item from the previous category is not left chosen.
                 cmbItem.SelectedIndex = -1;
                 // The drop-down opens for every category except the first.
