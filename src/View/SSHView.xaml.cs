@@ -109,13 +109,13 @@ namespace GM.View
             }
             else
             {
-                string[] reses = res.Split('\n');
+                string[] lines = res.Split('\n');
                 // Output is split on '\n', and empty lines are skipped.
-                foreach (string _res in reses)
+                foreach (string line in lines)
                 {
-                    if (!string.IsNullOrEmpty(_res))
+                    if (!string.IsNullOrEmpty(line))
                     {
-                        Match match = Regex.Match(_res, @"\u001b(\[\d+m)(.*)\u001b(\[\d+m)$");
+                        Match match = Regex.Match(line, @"\u001b(\[\d+m)(.*)\u001b(\[\d+m)$");
                         if (match.Success)
                         {
                             string tag = match.Groups[1].Value;
@@ -157,7 +157,7 @@ namespace GM.View
                         }
                         else
                         {
-                            LogView.InfoLog(_res, logIndex);
+                            LogView.InfoLog(line, logIndex);
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace GM.View
                 return "原因：" + res;
             }
             string cmdRes = await SendCommandAsync(command, true);
-            DisConnect();
+            Disconnect();
             return cmdRes;
         }
 
@@ -207,7 +207,7 @@ namespace GM.View
             }
         }
 
-        private void DisConnect()
+        private void Disconnect()
         {
             // The field keeps the disposed client. The next ConnectAsync disposes it again and
             // replaces it.
@@ -225,7 +225,7 @@ namespace GM.View
             int logIndex = LogView.AddLog();
             LogView.InfoLog("修改SSH配置...", logIndex);
 
-            Dictionary<string, string> kv = new()
+            Dictionary<string, string> sshConfig = new()
             {
                 { "SSH_HOST", Host },
                 { "SSH_PORT", Port },
@@ -234,7 +234,7 @@ namespace GM.View
             };
             // The config file is written first, then the in-memory Config. Saving does not test
             // the connection.
-            ModifyConfig(kv, logIndex);
+            ModifyConfig(sshConfig, logIndex);
 
             Config.SSH_HOST = Host;
             Config.SSH_PORT = Port;
@@ -335,11 +335,11 @@ namespace GM.View
                 if (index >= 0)
                 {
                     GamePath = serverPath[..index];
-                    DisConnect();
+                    Disconnect();
                     return "succ";
                 }
             }
-            DisConnect();
+            Disconnect();
             return "未找到路径";
         }
         #endregion
@@ -352,7 +352,7 @@ namespace GM.View
         /// </summary>
         private static int GetIpIndex(string server)
         {
-            int ipIndex = server switch
+            return server switch
             {
                 "gateserver" => 1,
                 "gameserver" => 2,
@@ -366,7 +366,6 @@ namespace GM.View
                 "convertserver" => -2,
                 _ => 2,
             };
-            return ipIndex;
         }
 
         private string GetServerName()
@@ -488,7 +487,7 @@ namespace GM.View
             string statusMsg = await StartSingleServerAsync(serverName);
             if (statusMsg != string.Empty)
             {
-                DisConnect();
+                Disconnect();
                 return statusMsg;
             }
 
@@ -506,7 +505,7 @@ namespace GM.View
                 Thread.Sleep(5000);
                 return CheckServerStatusAsync(serverName);
             });
-            DisConnect();
+            Disconnect();
             return check;
         }
 
@@ -547,7 +546,7 @@ namespace GM.View
                 startCommand = $"cd {ShellQuote(serverPath)};nohup ./{serverName} >/dev/null 2>&1 &";
             }
 
-            _ = await SendCommandAsync(startCommand, true);
+            await SendCommandAsync(startCommand, true);
             return string.Empty;
         }
 
@@ -568,7 +567,7 @@ namespace GM.View
 
                 string checkRes = await CheckServerStatusAsync(serverName);
 
-                DisConnect();
+                Disconnect();
                 return checkRes;
             }), true);
             // Anything other than the two status texts is a connection or command error message.
@@ -639,7 +638,7 @@ namespace GM.View
                     });
                 }
 
-                DisConnect();
+                Disconnect();
                 return "succ";
             }), true);
             if (res == "succ")
@@ -676,22 +675,22 @@ namespace GM.View
                 if (procRes != string.Empty)
                 {
                     string cpu = procRes.Split('\n')[0].Split(' ')[0];
-                    string mer = procRes.Split('\n')[0].Split(' ')[1];
-                    if (double.TryParse(mer, out double mem))
+                    string memText = procRes.Split('\n')[0].Split(' ')[1];
+                    if (double.TryParse(memText, out double mem))
                     {
                         // rss is in KiB. Example: 2097152 KiB / 1024 = 2048.0 MB, which is over
                         // 1024, so it shows as "2.0 GB".
                         mem /= 1024;
-                        mer = $"{mem:F1} MB";
+                        memText = $"{mem:F1} MB";
                         if (mem > 1024)
                         {
-                            mer = $"{mem / 1024:F1} GB";
+                            memText = $"{mem / 1024:F1} GB";
                         }
-                        runMsg += "\tREM: " + mer;
+                        runMsg += "\tREM: " + memText;
                     }
-                    if (double.TryParse(cpu, out double c))
+                    if (double.TryParse(cpu, out double cpuUsage))
                     {
-                        runMsg += $"\tCPU: {c}";
+                        runMsg += $"\tCPU: {cpuUsage}";
                     }
                 }
                 return runMsg;
@@ -750,7 +749,7 @@ namespace GM.View
                 StopSingleServerAsync("sdkserver", logIndex),
             });
 
-            DisConnect();
+            Disconnect();
             return "succ";
         }
 
@@ -783,7 +782,7 @@ namespace GM.View
 
             await StopSingleServerAsync(serverName, logIndex, true);
 
-            DisConnect();
+            Disconnect();
             return "succ";
         }
 
@@ -797,7 +796,7 @@ namespace GM.View
                 LogView.ErrorLog(serverName + " 未在运行", logIndex);
                 return string.Empty;
             }
-            _ = await SendCommandAsync($"kill -15 {pid}");
+            await SendCommandAsync($"kill -15 {pid}");
 
             if (showSnack)
             {
@@ -839,7 +838,7 @@ namespace GM.View
             // now.
             if (!serverClosed)
             {
-                _ = await SendCommandAsync($"kill -9 {pid}");
+                await SendCommandAsync($"kill -9 {pid}");
                 LogView.SuccLog("等待超时，已强制关闭 " + serverName, logIndex);
                 if (showSnack)
                 {
@@ -883,17 +882,17 @@ namespace GM.View
                 return res;
             }
 
-            bool flag1 = false, flag2 = false;
+            bool gameLogsMissing = false, sdkLogsMissing = false;
             string gameSize = await SendCommandAsync("du -sh " + ShellQuote(GamePath + "/logs"));
             LogView.InfoLog(GamePath + "/logs: ", logIndex);
             // du -sh prints "size<TAB>path". Only the size field is shown.
             if (!string.IsNullOrEmpty(gameSize) && gameSize.Contains('\t'))
             {
-                LogView.SuccLog((gameSize.Split('\t'))[0], logIndex, true);
+                LogView.SuccLog(gameSize.Split('\t')[0], logIndex, true);
             }
             else
             {
-                flag1 = true;
+                gameLogsMissing = true;
                 LogView.ErrorLog("获取失败", logIndex, true);
             }
 
@@ -901,26 +900,26 @@ namespace GM.View
             LogView.InfoLog(GamePath + "/sdkserver/logs: ", logIndex);
             if (!string.IsNullOrEmpty(sdkSize) && sdkSize.Contains('\t'))
             {
-                LogView.SuccLog((sdkSize.Split('\t'))[0], logIndex, true);
+                LogView.SuccLog(sdkSize.Split('\t')[0], logIndex, true);
             }
             else
             {
-                flag2 = true;
+                sdkLogsMissing = true;
                 LogView.ErrorLog("获取失败", logIndex, true);
             }
 
             // Abort only when neither log folder could be measured.
-            if (flag1 && flag2)
+            if (gameLogsMissing && sdkLogsMissing)
             {
                 return "未找到日志存放位置";
             }
 
             LogView.WarnLog("正在清理...", logIndex);
-            _ = await SendCommandAsync($"rm -rf {ShellQuote(GamePath)}/logs/* {ShellQuote(GamePath)}/sdkserver/logs/*");
+            await SendCommandAsync($"rm -rf {ShellQuote(GamePath)}/logs/* {ShellQuote(GamePath)}/sdkserver/logs/*");
             LogView.SuccLog("清理成功", logIndex);
             Snack.Success("清理成功", 2);
 
-            DisConnect();
+            Disconnect();
 
             return "succ";
         }
