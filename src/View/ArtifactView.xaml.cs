@@ -45,9 +45,9 @@ namespace GM.View
             if (cmbArtifactCat.SelectedItem is not null)
             {
                 cmbArtifact.ItemsSource = ((ArtifactCat)cmbArtifactCat.SelectedItem).Artifacts;
-                _ = cmbArtifact.SelectedIndex = 0;
+                cmbArtifact.SelectedIndex = 0;
                 cmbArtifact.IsDropDownOpen = true;
-            };
+            }
         }
 
         /// <summary>
@@ -58,9 +58,9 @@ namespace GM.View
             if (cmbSubAttr.SelectedItem is not null)
             {
                 cmbSubAttrValue.ItemsSource = ((ArtifactSubAttr)cmbSubAttr.SelectedItem).Attrs;
-                _ = cmbSubAttrValue.SelectedIndex = 0;
+                cmbSubAttrValue.SelectedIndex = 0;
                 cmbSubAttrValue.IsDropDownOpen = true;
-            };
+            }
         }
 
         private void CmbSubAttrValue_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) { }
@@ -113,7 +113,7 @@ namespace GM.View
             AttrUnit? selectedAttr = (AttrUnit)listAttr.SelectedItem;
             if (selectedAttr is not null)
             {
-                _ = AttrList.Remove(selectedAttr);
+                AttrList.Remove(selectedAttr);
                 listAttr.Items.Refresh();
             }
         }
@@ -186,12 +186,12 @@ namespace GM.View
 
             // Each entry's Id is repeated Num times, in list order. For example, {Id 7, Num 2} and
             // {Id 9, Num 1} give [7,7,9].
-            List<int> AttrIdList = [];
+            List<int> attrIdList = [];
             AttrList.ForEach(attr =>
             {
                 for (int i = 0; i < attr.Num; i++)
                 {
-                    AttrIdList.Add(attr.Id);
+                    attrIdList.Add(attr.Id);
                 }
             });
 
@@ -200,7 +200,7 @@ namespace GM.View
             // {"level":21,"mainPropId":5,"appendPropIdList":[7,7,9]}.
             string? jsonData = new JObject { { "level", level + 1 }
                                              , { "mainPropId", mainAttr.Id }
-                                             , { "appendPropIdList", new JArray(AttrIdList) } }
+                                             , { "appendPropIdList", new JArray(attrIdList) } }
                 .ToString()
                 .Replace("\n","")
                 .Replace(" ", "")
