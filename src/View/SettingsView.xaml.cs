@@ -7,10 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GM.Model;
 using Button = System.Windows.Controls.Button;
-using System.Net.Http;
-using System.IO.Compression;
 using System;
-using System.Windows.Threading;
 
 namespace GM.View
 {
@@ -45,22 +42,22 @@ namespace GM.View
         /// </summary>
         private void SetHost(object sender, RoutedEventArgs e)
         {
-            int logindex = LogView.AddLog();
-            ConfigUtils.ModifyConfig("MUIP_HOST", Host.Text, logindex);
+            int logIndex = LogView.AddLog();
+            ConfigUtils.ModifyConfig("MUIP_HOST", Host.Text, logIndex);
             Resource.Config.MUIP_HOST = Host.Text;
         }
 
         private void SetRegion(object sender, RoutedEventArgs e)
         {
-            int logindex = LogView.AddLog();
-            ConfigUtils.ModifyConfig("MUIP_TARGET_REGION", Region.Text, logindex);
+            int logIndex = LogView.AddLog();
+            ConfigUtils.ModifyConfig("MUIP_TARGET_REGION", Region.Text, logIndex);
             Resource.Config.MUIP_TARGET_REGION = Region.Text;
         }
 
         private void SetUid(object sender, RoutedEventArgs e)
         {
-            int logindex = LogView.AddLog();
-            ConfigUtils.ModifyConfig("UID", PlayerId.Text, logindex);
+            int logIndex = LogView.AddLog();
+            ConfigUtils.ModifyConfig("UID", PlayerId.Text, logIndex);
             Resource.Config.UID = PlayerId.Text;
         }
 
@@ -72,10 +69,10 @@ namespace GM.View
                 MessageDialog.Error("MySQL所有设置项均不能为空");
                 return;
             }
-            int logindex = LogView.AddLog();
-            LogView.InfoLog("修改MySQL配置...", logindex, false);
+            int logIndex = LogView.AddLog();
+            LogView.InfoLog("修改MySQL配置...", logIndex, false);
             // Keys match the Resource.Config property names, so the file and memory stay in step.
-            Dictionary<string, string> MySQLConfig = new Dictionary<string, string>
+            Dictionary<string, string> mySqlConfig = new Dictionary<string, string>
             {
                 {"MYSQL_HOST",db_ip.Text},
                 {"MYSQL_PORT",db_port.Text},
@@ -84,7 +81,7 @@ namespace GM.View
                 {"MYSQL_USER_DB_NAME",db_name.Text},
             };
             // One call writes all five keys under a single log entry.
-            ConfigUtils.ModifyConfig(MySQLConfig, logindex);
+            ConfigUtils.ModifyConfig(mySqlConfig, logIndex);
             Resource.Config.MYSQL_HOST = db_ip.Text;
             Resource.Config.MYSQL_PORT = db_port.Text;
             Resource.Config.MYSQL_USER = db_user.Text;
@@ -104,9 +101,8 @@ namespace GM.View
                 MessageDialog.Error("MySQL所有设置项均不能为空");
                 return;
             }
-            int logindex = LogView.AddLog();
-            LogView.InfoLog("测试MySQL连接...", logindex, false);
-            ConfigInfo config = Resource.Config;
+            int logIndex = LogView.AddLog();
+            LogView.InfoLog("测试MySQL连接...", logIndex, false);
             var builder = new MySqlConnectionStringBuilder
             {
                 Server = db_ip.Text,
@@ -135,14 +131,14 @@ namespace GM.View
             }), false);
             if (result == "succ")
             {
-                LogView.SuccLog("成功", logindex, true);
+                LogView.SuccLog("成功", logIndex, true);
                 Snack.Success($"测试MySQL连接成功", 2);
             }
             else
             {
-                LogView.ErrorLog("失败", logindex, true);
+                LogView.ErrorLog("失败", logIndex, true);
                 // The failure reason goes on the same log entry as the status.
-                LogView.ErrorLog("原因：" + result, logindex, false);
+                LogView.ErrorLog("原因：" + result, logIndex, false);
                 Snack.Error($"测试MySQL连接失败", 2);
             }
         }
@@ -151,10 +147,10 @@ namespace GM.View
         {
             // IsChecked is bool?, so null is stored as "false". The lowercase strings match the
             // check in LoadConfig.
-            string autocheckupdate = tbUpdate.IsChecked == true ? "true" : "false";
-            int logindex = LogView.AddLog();
-            ConfigUtils.ModifyConfig("AUTO_CHECK_UPDATE", autocheckupdate, logindex);
-            Resource.Config.AUTO_CHECK_UPDATE = autocheckupdate;
+            string autoCheckUpdate = tbUpdate.IsChecked == true ? "true" : "false";
+            int logIndex = LogView.AddLog();
+            ConfigUtils.ModifyConfig("AUTO_CHECK_UPDATE", autoCheckUpdate, logIndex);
+            Resource.Config.AUTO_CHECK_UPDATE = autoCheckUpdate;
         }
     }
 }
