@@ -76,8 +76,8 @@ namespace GM.View
             {
                 ExePathGame = path;
                 // The log entry is created first because its id is passed to ModifyConfig.
-                int eventId = LogView.AddLog();
-                ConfigUtils.ModifyConfig("EXE_PATH_GAME", ExePathGame, eventId);
+                int logIndex = LogView.AddLog();
+                ConfigUtils.ModifyConfig("EXE_PATH_GAME", ExePathGame, logIndex);
                 // The in-memory Config is updated too, so a later LoadConfig returns the new path.
                 Config.EXE_PATH_GAME = ExePathGame;
             }
@@ -89,8 +89,8 @@ namespace GM.View
             if (!string.IsNullOrEmpty(path))
             {
                 ExePathMod = path;
-                int eventId = LogView.AddLog();
-                ConfigUtils.ModifyConfig("EXE_PATH_MOD", ExePathMod, eventId);
+                int logIndex = LogView.AddLog();
+                ConfigUtils.ModifyConfig("EXE_PATH_MOD", ExePathMod, logIndex);
                 Config.EXE_PATH_MOD = ExePathMod;
             }
         }
@@ -101,8 +101,8 @@ namespace GM.View
             if (!string.IsNullOrEmpty(path))
             {
                 ExePathPlug = path;
-                int eventId = LogView.AddLog();
-                ConfigUtils.ModifyConfig("EXE_PATH_PLUG", ExePathPlug, eventId);
+                int logIndex = LogView.AddLog();
+                ConfigUtils.ModifyConfig("EXE_PATH_PLUG", ExePathPlug, logIndex);
                 Config.EXE_PATH_PLUG = ExePathPlug;
             }
         }
@@ -113,8 +113,8 @@ namespace GM.View
             if (!string.IsNullOrEmpty(path))
             {
                 ExePathOther = path;
-                int eventId = LogView.AddLog();
-                ConfigUtils.ModifyConfig("EXE_PATH_OTHER", ExePathOther, eventId);
+                int logIndex = LogView.AddLog();
+                ConfigUtils.ModifyConfig("EXE_PATH_OTHER", ExePathOther, logIndex);
                 Config.EXE_PATH_OTHER = ExePathOther;
             }
         }
@@ -195,16 +195,16 @@ namespace GM.View
                 {
                     // A path that was never set is empty, and File.Exists returns false for it, so
                     // it is reported here as a missing file.
-                    int eventId = LogView.AddLog();
-                    LogView.ErrorLog("文件不存在：" + path, eventId);
+                    int logIndex = LogView.AddLog();
+                    LogView.ErrorLog("文件不存在：" + path, logIndex);
                     Snack.Error("文件不存在，启动失败");
                 }
             }
             catch (Exception ex)
             {
                 // Only the exception message is logged, not the stack trace.
-                int eventId = LogView.AddLog();
-                LogView.ErrorLog("启动时发生错误：" + ex.Message, eventId);
+                int logIndex = LogView.AddLog();
+                LogView.ErrorLog("启动时发生错误：" + ex.Message, logIndex);
                 Snack.Error("启动时发生错误，详见日志");
             }
         }
