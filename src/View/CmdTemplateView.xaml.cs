@@ -58,7 +58,7 @@ namespace GM.View
         /// </summary>
         public void LoadTemplate()
         {
-            int threadIndex = LogView.AddLog();
+            int logIndex = LogView.AddLog();
             LogView.InfoLog("加载指令模板...", -1, false);
             // Binds before reading the file so the list works, empty, even when the file is
             // missing or fails to parse.
@@ -67,8 +67,8 @@ namespace GM.View
             string path = AppDomain.CurrentDomain.BaseDirectory + "/CmdTemplate.json";
             if (!File.Exists(path))
             {
-                LogView.ErrorLog("失败", threadIndex);
-                LogView.WarnLog("原因：未找到指令模板 CmdTemplate.json（不影响正常使用）", threadIndex);
+                LogView.ErrorLog("失败", logIndex);
+                LogView.WarnLog("原因：未找到指令模板 CmdTemplate.json（不影响正常使用）", logIndex);
             }
             else
             {
@@ -85,12 +85,12 @@ namespace GM.View
                     this.templateList = data.ToObject<List<TemplateUnit>>();
                     TemplateListView.ItemsSource = templateList;
                     TemplateListView.SelectedIndex = 0;
-                    LogView.SuccLog("成功", threadIndex);
+                    LogView.SuccLog("成功", logIndex);
                 }
                 catch (Exception e)
                 {
-                    LogView.ErrorLog("失败", threadIndex);
-                    LogView.ErrorLog("文件格式有误，建议删除原文件并重新创建新的模板\nmsg:" + e.Message, threadIndex, false);
+                    LogView.ErrorLog("失败", logIndex);
+                    LogView.ErrorLog("文件格式有误，建议删除原文件并重新创建新的模板\nmsg:" + e.Message, logIndex, false);
                     Snack.Error("加载指令模板失败");
                 }
 
@@ -124,10 +124,10 @@ namespace GM.View
                 TemplateListView.Items.Refresh();
                 Snack.Success("保存成功");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                int threadIndex = LogView.AddLog();
-                LogView.ErrorLog("模板保存失败\nmsg:" + x.Message, threadIndex, false);
+                int logIndex = LogView.AddLog();
+                LogView.ErrorLog("模板保存失败\nmsg:" + ex.Message, logIndex, false);
                 Snack.Error("保存失败 详情见日志");
             }
 
@@ -141,13 +141,13 @@ namespace GM.View
                 MessageDialog.Error("请先选择一个模板");
                 return;
             }
-            int threadIndex = LogView.AddLog();
-            TemplateUnit tmp = (TemplateUnit)TemplateListView.SelectedItem;
-            List<CmdUnit> cmds = tmp.CmdUnits;
+            int logIndex = LogView.AddLog();
+            TemplateUnit template = (TemplateUnit)TemplateListView.SelectedItem;
+            List<CmdUnit> cmds = template.CmdUnits;
             var cmdStringList = new List<string>();
             cmds.ForEach(cmd => cmdStringList.Add(cmd.Cmd));
             // Only the command texts are passed, in grid order. The names are for display only.
-            GMCommand.ExecuteByList((Button) sender,"执行模板："+tmp.Name+" ...", cmdStringList, threadIndex);
+            GMCommand.ExecuteByList((Button) sender,"执行模板："+template.Name+" ...", cmdStringList, logIndex);
         }
 
         public void DeleteTemplate(object sender, System.Windows.RoutedEventArgs e)
@@ -178,24 +178,24 @@ namespace GM.View
                 TemplateListView.Items.Refresh();
                 Snack.Success("删除成功");
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                int threadIndex = LogView.AddLog();
-                LogView.ErrorLog("模板删除失败\nmsg:" + x.Message, threadIndex, false);
+                int logIndex = LogView.AddLog();
+                LogView.ErrorLog("模板删除失败\nmsg:" + ex.Message, logIndex, false);
                 Snack.Error("删除失败 详情见日志");
             }
         }
 
         private void TemplateListView_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            TemplateUnit tmp = (TemplateUnit)TemplateListView.SelectedItem;
-            if (tmp != null)
+            TemplateUnit template = (TemplateUnit)TemplateListView.SelectedItem;
+            if (template != null)
             {
 
                 // The grid edits this template's own CmdUnits list in memory. The changes reach
                 // the file only on save or delete, since both write the whole list.
-                this.TemplateCmdGrid.ItemsSource = tmp.CmdUnits;
-                this.TemplateName.Text = tmp.Name;
+                this.TemplateCmdGrid.ItemsSource = template.CmdUnits;
+                this.TemplateName.Text = template.Name;
             }
         }
 
