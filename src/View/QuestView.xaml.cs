@@ -13,18 +13,18 @@ namespace GM.View
     /// </summary>
     public partial class QuestView : UserControl
     {
-        List<Item> QuestList = new List<Item>();
+        List<Item> questList = new List<Item>();
         public QuestView()
         {
             InitializeComponent();
         }
         public void SetList(Resource res)
         {
-            QuestList = res.QuestList;
+            questList = res.QuestList;
             // Invoke lets this run from a non-UI thread.
             QuestListView.Dispatcher.Invoke(() =>
             {
-                QuestListView.ItemsSource = QuestList;
+                QuestListView.ItemsSource = questList;
             });
         }
         /// <summary>
@@ -40,10 +40,10 @@ namespace GM.View
             // Only text before the first colon is parsed, so a chosen item's Merge text or a bare
             // typed number gives the ID.
             string[] quest = QuestSearch.Text.Split(":");
-            string questid = quest[0];
-            if (!int.TryParse(questid, out int QuestId))
+            string questIdText = quest[0];
+            if (!int.TryParse(questIdText, out int questId))
             {
-                MessageDialog.Error($"任务ID有误!\nID为:{questid}");
+                MessageDialog.Error($"任务ID有误!\nID为:{questIdText}");
                 return;
             }
             // With no action selected (-1), the default case sends a plain finish.
@@ -55,7 +55,7 @@ namespace GM.View
                 3 => "finish",
                 _ => "finish"
             };
-            string exec = $"quest {action} {QuestId}";
+            string exec = $"quest {action} {questId}";
             GMCommand.Execute((Button)sender, exec);
         }
         /// <summary>
@@ -64,10 +64,9 @@ namespace GM.View
         private void QuestSearch_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (QuestSearch.Text == null) return;
-            List<Item> QuestFilter = new();
             // Blank input matches every quest, since Contains("") is always true.
-            QuestFilter = QuestList.Where(s => s.Merge.Contains(QuestSearch.Text.Trim())).ToList();
-            QuestListView.ItemsSource = QuestFilter;
+            List<Item> questFilter = questList.Where(s => s.Merge.Contains(QuestSearch.Text.Trim())).ToList();
+            QuestListView.ItemsSource = questFilter;
         }
         /// <summary>
         /// 当选中一个任务时
