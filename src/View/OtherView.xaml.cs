@@ -32,8 +32,7 @@ namespace GM.View
             {"雪","snow" },
             {"冰冻","freeze" },
             {"霜冻","frost" },
-            {"冰","ice"
-        },
+            {"冰","ice" },
             {"薄雾","mist" },
             {"雾","fog" },
             {"沙漠","desert" },
@@ -52,14 +51,14 @@ namespace GM.View
         /// </summary>
         public void SetList(Resource res)
         {
-            Dispatcher.Invoke(new Action(() =>
+            Dispatcher.Invoke(() =>
             {
                 cmbGadgetCat.ItemsSource = res.GadgetCategoryList;
-            }));
-            Dispatcher.Invoke(new Action(() =>
+            });
+            Dispatcher.Invoke(() =>
             {
                 cmbDungeon.SetSource(res.DungeonList);
-            }));
+            });
         }
 
         private void Execute(object sender, RoutedEventArgs e)
@@ -77,14 +76,14 @@ namespace GM.View
         private void AddGadget(object sender, RoutedEventArgs e)
         {
             #region 添加抽奖道具
-            int obj = cmbGadget.GetId();
+            int id = cmbGadget.GetId();
             // -1 means no gadget is selected; nothing is sent and no message is shown.
-            if (obj == -1)
+            if (id == -1)
             {
                 return;
             }
             // The quantity is always 1.
-            GMCommand.Execute((Button)sender, $"gadget {obj} 1");
+            GMCommand.Execute((Button)sender, $"gadget {id} 1");
             #endregion
         }
 
@@ -129,8 +128,8 @@ namespace GM.View
             int[] group = { 113, 117, 121, 125 };
             Random random = new Random();
             int index = random.Next(group.Length);
-            int dungeonid = group[index];
-            EnterDungeon((Button)sender, dungeonid);
+            int dungeonId = group[index];
+            EnterDungeon((Button)sender, dungeonId);
         }
         private void DungeonNS(object sender, RoutedEventArgs e)
         {
@@ -146,16 +145,16 @@ namespace GM.View
         }
         private void ClearAnchor(object sender, RoutedEventArgs e)
         {
-            GMCommand.Execute((Button)sender, $"anchor clear");
+            GMCommand.Execute((Button)sender, "anchor clear");
         }
         private void UnlockPoint(object sender, RoutedEventArgs e)
         {
             // Index 0 maps to 3, and any other index n maps to n + 4: index 1 gives 5, index 2
             // gives 6. No selection (-1) also gives 3.
-            int mapid = 3;
+            int mapId = 3;
             if (MapID.SelectedIndex != 0)
-                mapid += MapID.SelectedIndex + 1;
-            string cmd = $"point {mapid} all";
+                mapId += MapID.SelectedIndex + 1;
+            string cmd = $"point {mapId} all";
             GMCommand.Execute((Button)sender, cmd);
         }
         private void Goto(object sender, RoutedEventArgs e)
@@ -181,29 +180,29 @@ namespace GM.View
 
         private void OpenStateAll(object sender, RoutedEventArgs e)
         {
-            GMCommand.Execute((Button)sender, $"openstate all 1");
+            GMCommand.Execute((Button)sender, "openstate all 1");
         }
 
         private void ClearAll(object sender, RoutedEventArgs e)
         {
             // Two confirmations are required, the second in red; the command is sent only from the
             // innermost callback.
-            MessageDialog.Confirm($"确定要清除所有数据吗？", () =>
+            MessageDialog.Confirm("确定要清除所有数据吗？", () =>
             {
-                MessageDialog.Confirm($"真的确定吗？", System.Windows.Media.Colors.Red, () =>
+                MessageDialog.Confirm("真的确定吗？", System.Windows.Media.Colors.Red, () =>
                 {
-                    GMCommand.Execute((Button)sender, $"clear all");
+                    GMCommand.Execute((Button)sender, "clear all");
                 });
             });
         }
 
         private void ClearAllQuest(object sender, RoutedEventArgs e)
         {
-            MessageDialog.Confirm($"确定要清除所有任务吗？", () =>
+            MessageDialog.Confirm("确定要清除所有任务吗？", () =>
             {
-                MessageDialog.Confirm($"真的确定吗？", System.Windows.Media.Colors.Red, () =>
+                MessageDialog.Confirm("真的确定吗？", System.Windows.Media.Colors.Red, () =>
                 {
-                    GMCommand.Execute((Button)sender, $"quest clear all");
+                    GMCommand.Execute((Button)sender, "quest clear all");
                 });
             });
         }
