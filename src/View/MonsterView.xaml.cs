@@ -42,7 +42,7 @@ public partial class MonsterView
         string cmd;
         // When "全部" is checked, it overrides any monster chosen in the list.
         if (this.KillAllMonster.IsChecked == true)
-            cmd = $"kill monster all";
+            cmd = "kill monster all";
         else
         {
             int monsterId = cmbMonster.GetId();
