@@ -250,7 +250,7 @@ namespace GM
     }
 
     /// <summary>
-    /// MUIPWrapper
+    /// MUIPManager
     /// </summary>
     internal class MUIPManager
     {
@@ -292,8 +292,8 @@ namespace GM
             url = url.Replace("%5d", "%5D");
             // GetAsync does not throw on error status codes. The body is returned as-is and the
             // caller reads retcode from it.
-            using HttpResponseMessage requestMessage = await httpClient.GetAsync(url); //获取请求到的信息 是HTTP的响应报文
-            string responseString = await requestMessage.Content.ReadAsStringAsync(); //将响应报文的内容读取出来 放到字符串中
+            using HttpResponseMessage responseMessage = await httpClient.GetAsync(url); //获取请求到的信息 是HTTP的响应报文
+            string responseString = await responseMessage.Content.ReadAsStringAsync(); //将响应报文的内容读取出来 放到字符串中
             return responseString;
         }
 
