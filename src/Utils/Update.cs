@@ -30,11 +30,11 @@ internal class Update
 			var response = await httpClient.GetAsync(url);
 			var releaseJson = await response.Content.ReadAsStringAsync();
 			var releaseInfo = JsonConvert.DeserializeObject<JObject>(releaseJson.Replace("\n", ""));
-			var latestVersion = releaseInfo?["tag_name"]?.ToString();
+			var latestTag = releaseInfo?["tag_name"]?.ToString();
 			// Only the first asset of the latest release is used; a missing tag or asset counts as
 			// failure.
 			var downloadUrl = releaseInfo?["assets"]?[0]?["browser_download_url"]?.ToString();
-			if (latestVersion == null || downloadUrl == null)
+			if (latestTag == null || downloadUrl == null)
 			{
 				LogView.ErrorLog("失败", logIndex, true);
 				LogView.ErrorLog("可自行前往仓库查看是否有更新：\n" + "https://github.com/obtera/hk4e-GM/releases",
@@ -58,11 +58,11 @@ internal class Update
 			var currVersion = Assembly.GetExecutingAssembly().GetName().Version;
 			// Drops the leading character of the tag, e.g. "v1.2.3" becomes "1.2.3"; a non-numeric
 			// tag makes Version throw into the catch.
-			var latestVersionTemp = latestVersion?[1..];
-			if (string.IsNullOrEmpty(latestVersionTemp)) latestVersionTemp = "1.0.0";
-			var latestVersion1 = new Version(latestVersionTemp);
+			var latestVersionText = latestTag?[1..];
+			if (string.IsNullOrEmpty(latestVersionText)) latestVersionText = "1.0.0";
+			var latestVersion = new Version(latestVersionText);
 
-			if (CompareVersion(currVersion, latestVersion1))
+			if (CompareVersion(currVersion, latestVersion))
 			{
 				LogView.SuccLog("新版本可用！", logIndex, true);
 				LogView.InfoLog("下载地址：", logIndex);
