@@ -127,9 +127,9 @@ public class Resource
             // Drops the last three digits, e.g. 12345 → 12. An artifact with no matching category
             // keeps its Part but joins no set.
             var artifactCatId = artifactId / 1000;
-            var defCat = ArtifactCatList.Find(artCat => artCat.Id == artifactCatId);
+            var artifactCat = ArtifactCatList.Find(artCat => artCat.Id == artifactCatId);
 
-            defCat?.Artifacts.Add(artifact);
+            artifactCat?.Artifacts.Add(artifact);
         }
     }
 
@@ -191,11 +191,9 @@ public class Resource
             if (line.Trim().StartsWith("//") && withComment)
             {
                 var txt = line.Trim()[2..].Trim();
-                {
-                    item.Id = -1;
-                    item.Name = txt;
-                    item.Merge = txt;
-                }
+                item.Id = -1;
+                item.Name = txt;
+                item.Merge = txt;
             }
             else if (!line.Trim().StartsWith("//"))
             {
