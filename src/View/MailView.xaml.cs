@@ -204,12 +204,10 @@ public partial class MailView
             return;
         }
 
-        long expireTime;
-        DateTime dateTime = DateTime.UtcNow;
-        dateTime = dateTime.AddDays(days);
+        DateTime dateTime = DateTime.UtcNow.AddDays(days);
         // The absolute expiry is sent as whole seconds since 1970-01-01. For example, "14" gives
         // now + 14 × 86400 seconds.
-        expireTime = (long)dateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+        long expireTime = (long)dateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
         attachmentString = string.Empty;
         // Rows whose Id is 0 are skipped, so a blank row adds nothing to the string.
@@ -308,7 +306,7 @@ public partial class MailView
         int logId = LogView.AddLog();
         LogView.InfoLog("获取全部UID...", logId);
 
-        string connectStr = string.Format("server={0};" + "port={1};" + "database={2};" + "user={3};" + "password={4};",
+        string connectStr = string.Format("server={0};port={1};database={2};user={3};password={4};",
             Resource.Config.MYSQL_HOST,
             Resource.Config.MYSQL_PORT,
             Resource.Config.MYSQL_USER_DB_NAME,
@@ -536,22 +534,22 @@ public partial class MailView
                 {
                     foreach (string attachment in attachmentArr)
                     {
-                        string[] attachmentSplited = attachment.Split(":");
+                        string[] attachmentFields = attachment.Split(":");
                         int id = 0;
                         int num = 1;
                         int weaponLevel = 0;
                         int weaponBreak = 0;
                         // An entry with fewer than two fields becomes a row with Id 0 and Num 1.
-                        if (attachmentSplited.Length > 1)
+                        if (attachmentFields.Length > 1)
                         {
-                            id = int.Parse(attachmentSplited[0]);
-                            num = int.Parse(attachmentSplited[1]);
+                            id = int.Parse(attachmentFields[0]);
+                            num = int.Parse(attachmentFields[1]);
                         }
                         // A three-field entry carries the level alone.
-                        if (attachmentSplited.Length > 2)
-                            weaponLevel = int.Parse(attachmentSplited[2]);
-                        if (attachmentSplited.Length > 3)
-                            weaponBreak = int.Parse(attachmentSplited[3]);
+                        if (attachmentFields.Length > 2)
+                            weaponLevel = int.Parse(attachmentFields[2]);
+                        if (attachmentFields.Length > 3)
+                            weaponBreak = int.Parse(attachmentFields[3]);
 
                         attachmentList.Add(new DataGridItem { Id = id, Num = num, WeaponLevel = weaponLevel, WeaponBreak = weaponBreak });
                     }
