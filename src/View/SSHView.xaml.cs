@@ -22,7 +22,7 @@ namespace GM.View
     public partial class SSHView : UserControl, INotifyPropertyChanged
     {
         private SshClient? sshClient;
-        private bool testConnect;
+        private bool connectionTested;
         private bool buttonEnabled;
 
         private string host = "";
@@ -246,7 +246,7 @@ namespace GM.View
         {
             // Once a test has succeeded, further tests are skipped for the lifetime of this view.
             // The connection opened by the test stays until the next ConnectAsync replaces it.
-            if (testConnect)
+            if (connectionTested)
             {
                 Snack.Info("已进行过连接测试，无需再次测试", 2);
                 return;
@@ -263,7 +263,7 @@ namespace GM.View
             string res = await Wait(btnTestSSH, ConnectAsync());
             if (res == "succ")
             {
-                testConnect = true;
+                connectionTested = true;
                 // A successful test unlocks the service buttons even when the config left them
                 // locked.
                 ButtonEnabled = true;
