@@ -31,7 +31,7 @@ internal class ConfigUtils
 			// The read handle is closed before WriteAllText, because an open read handle on the
 			// same file would make the write fail; using closes it when the read throws.
 			reader.Close();
-			foreach (var i in configData) jsonData[i.Key] = i.Value;
+			foreach (var entry in configData) jsonData[entry.Key] = entry.Value;
 
 			var newJsonData = JsonConvert.SerializeObject(jsonData, Formatting.Indented);
 			File.WriteAllText(filePath, newJsonData);
